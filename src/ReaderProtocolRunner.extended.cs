@@ -217,7 +217,7 @@ namespace Brimerel.MIP.Reader.ExecutionEngine
         {
             var eventArgs = new StepIterationChangedEventArgs
             {
-                IsInsideWellLoop = true,
+                IsInsideWellLoop = iteration != -1,
                 IsWellLoopIterationChanged = true,
                 IsKineticIterationChanged = false,
                 DomainStepId = step.Id,

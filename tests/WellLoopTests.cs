@@ -29,7 +29,7 @@ namespace Brimerel.MIP.Tests
                 CurrentMeasurementOrder = order;
                 StepStarted += (step, time) => Log.Add("started " + step.Id);
                 StepEnded += (step, time) => Log.Add("ended " + step.Id + " " + Wells());
-                CurrentLoopIterationChanged += (sender, e) => Log.Add("iteration " + e.WellLoopIteration + "/" + e.WellLoopCount);
+                CurrentLoopIterationChanged += (sender, e) => Log.Add("iteration " + e.WellLoopIteration + "/" + e.WellLoopCount + (e.IsInsideWellLoop ? "" : " outside"));
             }
 
             private string Wells()
@@ -94,7 +94,7 @@ namespace Brimerel.MIP.Tests
             runner.Run(new[] { Loop(2, null, 2, 3) }, Column(3));
 
             Assert.Equal(new[] { "step 2 11,12", "step 3 11,12", "step 2 13", "step 3 13" }, runner.Log.Where(l => l.StartsWith("step")));
-            Assert.Equal(new[] { "started 1", "iteration 0/2", "iteration 1/2", "iteration -1/2", "ended 1 11,12,13" },
+            Assert.Equal(new[] { "started 1", "iteration 0/2", "iteration 1/2", "iteration -1/2 outside", "ended 1 11,12,13" },
                 runner.Log.Where(l => l.StartsWith("started") || l.StartsWith("iteration") || l.StartsWith("ended")));
         }
 
@@ -132,7 +132,7 @@ namespace Brimerel.MIP.Tests
             var runner = new RecordingRunner();
             runner.Run(new[] { Loop(1, null, 2) }, Column(2));
 
-            Assert.Equal(new[] { "step 2 12", "calibrate True False False False", "duration 1 11,12", "iteration -1/2", "ended 1 11,12" },
+            Assert.Equal(new[] { "step 2 12", "calibrate True False False False", "duration 1 11,12", "iteration -1/2 outside", "ended 1 11,12" },
                 runner.Log.Skip(runner.Log.Count - 5));
         }
 
