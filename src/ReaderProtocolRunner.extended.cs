@@ -98,10 +98,10 @@ namespace Brimerel.MIP.Reader.ExecutionEngine
 
             // A null WellCount means one well per block. A zero WellCount would make the division
             // and modulo below throw.
-            var blockCount = step.WellCount ?? 1;
+            var blockSize = step.WellCount ?? 1;
             // Stops early when the queue runs dry, so the last block may be smaller than
             // WellCount.
-            for (short cnt = 0; cnt < blockCount && package.Wells.Count > 0; cnt++)
+            for (short cnt = 0; cnt < blockSize && package.Wells.Count > 0; cnt++)
             {
                 LayoutData.CurrentArea.Add(package.Wells.Dequeue());
             }
@@ -109,8 +109,8 @@ namespace Brimerel.MIP.Reader.ExecutionEngine
             _currentWellLoopIteration = 0;
             // Ceiling division: 10 wells in blocks of 4 gives 10 / 4 = 2 plus 1 for the remainder,
             // so 3 iterations, the last holding 2 wells.
-            _wellLoopCount = countWells / blockCount;
-            if ((countWells % blockCount) != 0)
+            _wellLoopCount = countWells / blockSize;
+            if ((countWells % blockSize) != 0)
             {
                 _wellLoopCount += 1;
             }
@@ -158,8 +158,8 @@ namespace Brimerel.MIP.Reader.ExecutionEngine
                 }
                 LayoutData.CurrentArea = new List<Point2D>();
 
-                var blockCount = step.WellCount ?? 1;
-                for (short cnt = 0; cnt < blockCount && package.Wells.Count > 0; cnt++)
+                var blockSize = step.WellCount ?? 1;
+                for (short cnt = 0; cnt < blockSize && package.Wells.Count > 0; cnt++)
                 {
                     LayoutData.CurrentArea.Add(package.Wells.Dequeue());
                 }
